@@ -100,6 +100,7 @@ namespace AgvServer
         public CommandEF() : base()
         {
             PkgType = 0xEF;
+            PkgLen = 41;
         }
         public override byte[] Pack()
         {
@@ -126,6 +127,7 @@ namespace AgvServer
             buffer.WriteInteger(SystemError);
             // Voltage is written as a word, so only its low 16 bits reach the packet.
             buffer.WriteWord(SystemVoltage);
+            buffer.WriteByte(Utils.CheckCodeCRC(buffer.GetBytes(), PkgLen));
             return buffer.GetBytes();
         }
 
