@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using UnityEngine;
@@ -383,9 +384,9 @@ namespace AgvServer
         public int[] GetArrayFromTxt(string path)
         {
             List<int> arrayOFobstacles = new List<int>();
+            arrayOFobstacles.AddRange(File.ReadAllLines(path).Select(int.Parse));
 
-            // This also stores the result in asd, which Obstacle() then reads. The list is always
-            // empty here, so no obstacles are marked.
+            // This also stores the result in asd, which Obstacle() then reads.
             return asd = arrayOFobstacles.ToArray();
         }
         public void Obstacle()

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using AgvServer;
 using Xunit;
 
@@ -37,5 +39,26 @@ public class MapTests
         var map = new DmMap();
         map.SetPoint(7, 3, 5);
         Assert.Equal(5u, map.MapArr[3, 7]);
+    }
+
+    [Fact]
+    public void Obstacles_FromObstacleTxt_AreMarked2_AndAvoided()
+    {
+        int[] obstacles = File.ReadAllLines("Obstacle.txt").Select(int.Parse).ToArray();
+        Assert.NotEmpty(obstacles);
+        var map = new DmMap();
+        for (int row = 1; row <= map.MapHeight; row++)
+        {
+            for (int column = 1; column <= map.MapWidth; column++)
+            {
+                uint expected = obstacles.Contains(10000 * row + column) ? 2u : 1u;
+                Assert.Equal(expected, map.MapArr[row - 1, column - 1]);
+                Assert.Equal(expected, map.CtrMapArr[row - 1, column - 1]);
+            }
+        }
+        var path = new List<int>();
+        map.FindPathTmp(obstacles[0] - 3, obstacles[0] + 20003, path);
+        Assert.Equal(obstacles[0] + 20003, path[path.Count - 1]);
+        Assert.Empty(path.Intersect(obstacles));
     }
 }
