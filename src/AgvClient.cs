@@ -170,11 +170,12 @@ namespace AgvServer
             // Checksum covers the first PkgLen bytes of the raw buffer; the CRC byte read above
             // follows the last field, so PkgLen must match the count of bytes written before it.
             byte checkval = Utils.CheckCodeCRC(data, PkgLen);
-            // A mismatch is only logged: the fields above stay filled from the bad packet and
-            // nothing tells the caller it failed.
+            // A mismatch is logged and thrown, so the caller does not go on with the fields above,
+            // which then come from the bad packet.
             if (crc != checkval)
             {
                 Log.Error("CRC校验失败！");
+                throw new InvalidDataException("CRC校验失败！");
             }
         }
     }

@@ -40,11 +40,11 @@ public class PacketTests
     }
 
     [Fact]
-    public void Unpack_OfAChangedByte_LogsCrcError()
+    public void Unpack_OfAChangedByte_LogsAndThrowsCrcError()
     {
         byte[] packet = new CommandEF { CarID = 7, SystemVoltage = 245 }.Pack();
         packet[6] ^= 0x01;
-        Assert.Contains("CRC校验失败！", StdErrOf(() => new CommandEF().Unpack(packet)));
+        Assert.Contains("CRC校验失败！", StdErrOf(() => Assert.Throws<InvalidDataException>(() => new CommandEF().Unpack(packet))));
     }
 
     [Fact]
