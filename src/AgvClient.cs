@@ -379,7 +379,7 @@ namespace AgvServer
             }
             return;
         }
-        private int[] asd = new int[] { };
+        private int[] obstaclePoints = new int[] { };
         ///当前任务阻塞车辆点位
         List<int> arrayOFobstacles = new List<int>();
         public int[] GetArrayFromTxt(string path)
@@ -387,13 +387,13 @@ namespace AgvServer
             List<int> arrayOFobstacles = new List<int>();
             arrayOFobstacles.AddRange(File.ReadAllLines(path).Select(int.Parse));
 
-            // This also stores the result in asd, which Obstacle() then reads.
-            return asd = arrayOFobstacles.ToArray();
+            // This also stores the result in obstaclePoints, which Obstacle() then reads.
+            return obstaclePoints = arrayOFobstacles.ToArray();
         }
         public void Obstacle()
         {
             GetArrayFromTxt("Obstacle.txt");
-            List<int> list = asd.ToList();
+            List<int> list = obstaclePoints.ToList();
             for (int i = 0; i < list.Count; i++)
             {
                 // Same row/column split as FindPathTmp. A code with row or column 0 gives index -1
