@@ -384,22 +384,18 @@ namespace AgvServer
         List<int> arrayOFobstacles = new List<int>();
         public int[] GetArrayFromTxt(string path)
         {
-            List<int> arrayOFobstacles = new List<int>();
-            arrayOFobstacles.AddRange(File.ReadAllLines(path).Select(int.Parse));
-
             // This also stores the result in obstaclePoints, which Obstacle() then reads.
-            return obstaclePoints = arrayOFobstacles.ToArray();
+            return obstaclePoints = File.ReadAllLines(path).Select(int.Parse).ToArray();
         }
         public void Obstacle()
         {
             GetArrayFromTxt("Obstacle.txt");
-            List<int> list = obstaclePoints.ToList();
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < obstaclePoints.Length; i++)
             {
                 // Same row/column split as FindPathTmp. A code with row or column 0 gives index -1
                 // and throws.
-                int idX = list[i] % 10000;
-                int idY = list[i] / 10000;
+                int idX = obstaclePoints[i] % 10000;
+                int idY = obstaclePoints[i] / 10000;
                 MapArr[idY - 1, idX - 1] = 2;
             }
         }
