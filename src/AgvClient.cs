@@ -234,42 +234,42 @@ namespace AgvServer
         public void FindPathTmp(int StartPoint, int EndPoint,List<int> Path)
         {
             // Point codes are 10000*row+column, both counted from 1, so 30015 is row 3, column 15
-            // and maps to array index [2,14]. "X" here is the row and "Y" the column.
-            int BeginY = StartPoint % 10000 - 1;
-            int BeginX = StartPoint / 10000 - 1;
-            int EndY = EndPoint % 10000 - 1;
-            int EndX = EndPoint / 10000 - 1;
+            // and maps to array index [2,14].
+            int BeginColumn = StartPoint % 10000 - 1;
+            int BeginRow = StartPoint / 10000 - 1;
+            int EndColumn = EndPoint % 10000 - 1;
+            int EndRow = EndPoint / 10000 - 1;
 
             int NextPoint = 0;
             int NextPoint1 = 0;
             int NextPoint2 = 0;
-            int NextX = 0;
-            int NextY = 0;
+            int NextRow = 0;
+            int NextColumn = 0;
             int NextVal = 0;
             if (StartPoint != EndPoint)
             {
                 // Column movement is tried before row movement. Once NextPoint is set, the row
                 // checks below are skipped, so the path closes the column gap first, then the row
                 // gap.
-                if (BeginY < EndY&&NextPoint == 0)
+                if (BeginColumn < EndColumn&&NextPoint == 0)
                 {
                     NextPoint = StartPoint + 1;
                     NextPoint1 = StartPoint - 10000;
                     NextPoint2 = StartPoint + 10000;
                 }
-                else if (BeginY > EndY && NextPoint == 0)
+                else if (BeginColumn > EndColumn && NextPoint == 0)
                 {
                     NextPoint = StartPoint - 1;
                     NextPoint1 = StartPoint - 10000;
                     NextPoint2 = StartPoint + 10000;
                 }
-                if (BeginX < EndX && NextPoint == 0)
+                if (BeginRow < EndRow && NextPoint == 0)
                 {
                     NextPoint = StartPoint + 10000;
                     NextPoint1 = StartPoint - 1;
                     NextPoint2 = StartPoint + 1;
                 }
-                else if (BeginX > EndX && NextPoint == 0)
+                else if (BeginRow > EndRow && NextPoint == 0)
                 {
                     NextPoint = StartPoint - 10000;
                     NextPoint1 = StartPoint - 1;
@@ -278,13 +278,13 @@ namespace AgvServer
                 // A code of 10000 or less has row 0 or lower, so it is off the map and not tried.
                 if (NextPoint > 10000)
                 {
-                    NextY = NextPoint % 10000 - 1;
-                    NextX = NextPoint / 10000 - 1;
+                    NextColumn = NextPoint % 10000 - 1;
+                    NextRow = NextPoint / 10000 - 1;
                     // Only cells holding 1 can be entered. Obstacles (2) and locked points (0)
                     // block the step, as do cells outside the MapHeight x MapWidth grid.
-                    if (NextY>-1 && NextX> -1 && NextY<MapWidth && NextX<MapHeight&&MapArr[NextX,NextY]==1)
+                    if (NextColumn>-1 && NextRow> -1 && NextColumn<MapWidth && NextRow<MapHeight&&MapArr[NextRow,NextColumn]==1)
                     {
-                        NextVal= (NextX + 1) * 10000 + NextY + 1;
+                        NextVal= (NextRow + 1) * 10000 + NextColumn + 1;
                         // Skipping points already in Path keeps the walk from going back and forth
                         // between two cells forever.
                         for (int i = 0; i < Path.Count; i++)//目标点正确后对路径中每个点进行判断 如果出现重复则重新查找
@@ -311,11 +311,11 @@ namespace AgvServer
                 // around a single blocked cell.
                 if (NextPoint1 > 10000)
                 {
-                    NextY = NextPoint1 % 10000 - 1;
-                    NextX = NextPoint1 / 10000 - 1;
-                    if (NextY > -1 && NextX > -1 && NextY < MapWidth && NextX < MapHeight && MapArr[NextX, NextY] == 1)
+                    NextColumn = NextPoint1 % 10000 - 1;
+                    NextRow = NextPoint1 / 10000 - 1;
+                    if (NextColumn > -1 && NextRow > -1 && NextColumn < MapWidth && NextRow < MapHeight && MapArr[NextRow, NextColumn] == 1)
                     {
-                        NextVal = (NextX + 1) * 10000 + NextY + 1;
+                        NextVal = (NextRow + 1) * 10000 + NextColumn + 1;
                         for (int i = 0; i < Path.Count; i++)//目标点正确后对路径中每个点进行判断 如果出现重复则重新查找
                         {
                             if (NextVal == Path[i])
@@ -334,11 +334,11 @@ namespace AgvServer
                 }
                 if (NextPoint2 > 10000)
                 {
-                    NextY = NextPoint2 % 10000 - 1;
-                    NextX = NextPoint2 / 10000 - 1;
-                    if (NextY > -1 && NextX > -1 && NextY < MapWidth && NextX < MapHeight && MapArr[NextX, NextY] == 1)
+                    NextColumn = NextPoint2 % 10000 - 1;
+                    NextRow = NextPoint2 / 10000 - 1;
+                    if (NextColumn > -1 && NextRow > -1 && NextColumn < MapWidth && NextRow < MapHeight && MapArr[NextRow, NextColumn] == 1)
                     {
-                        NextVal = (NextX + 1) * 10000 + NextY + 1;
+                        NextVal = (NextRow + 1) * 10000 + NextColumn + 1;
                         for (int i = 0; i < Path.Count; i++)//目标点正确后对路径中每个点进行判断 如果出现重复则重新查找
                         {
                             if (NextVal == Path[i])
